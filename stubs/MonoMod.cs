@@ -13,7 +13,7 @@ namespace MonoMod.Cil
     {
         public delegate void Manipulator(ILContext il);
         public MethodDefinition Method { get; } = (MethodDefinition)ModuleDefinition.ReadModule(method.Module.Assembly.Location).LookupToken(method.MetadataToken);
-        public override string ToString() => string.Join(Environment.NewLine, Method.Body.Instructions.Prepend<object>(Method));
+        public override string ToString() => string.Join(Environment.NewLine, Method.Body.Instructions);
     }
 
     public class ILCursor(ILContext context)

@@ -66,7 +66,7 @@ public class PhysicalObject
 {
     public AbstractPhysicalObject abstractPhysicalObject;
     public Room room;
-    public void RemoveFromRoom() => abstractPhysicalObject.world.GetAbstractRoom(abstractPhysicalObject.pos).entities.Remove(abstractPhysicalObject);
+    public void RemoveFromRoom() => room = null;
 }
 
 public class Spear : PhysicalObject
@@ -82,7 +82,7 @@ public class Player : PhysicalObject
     public AbstractCreature abstractCreature => (AbstractCreature)abstractPhysicalObject;
     public SlugcatStats.Name SlugCatClass;
     public AbstractPhysicalObject objectInStomach;
-    public int FoodInStomach, swallowAndRegurgitateCounter;
+    public int FoodInStomach;
     public bool isGourmand => SlugCatClass == MoreSlugcatsEnums.SlugcatStatsName.Gourmand;
     public void SubtractFood(int sub) => FoodInStomach -= sub;
     public void ReleaseGrasp(int grasp) => grasps[grasp] = null;
@@ -98,8 +98,6 @@ public class Player : PhysicalObject
 
     public void GrabUpdate(bool eu)
     {
-        if (swallowAndRegurgitateCounter <= 110)
-            return;
         if (isGourmand && ModManager.MSC && GraspsCanBeCrafted())
             SpitUpCraftedObject();
         else if (objectInStomach != null || isGourmand || ModManager.MSC && GraspsCanBeCrafted())
@@ -126,6 +124,7 @@ public class AbstractRoom
 {
     public List<AbstractPhysicalObject> entities = new();
     public void AddEntity(AbstractPhysicalObject ent) => entities.Add(ent);
+    public void RemoveEntity(AbstractPhysicalObject ent) => entities.Remove(ent);
 }
 
 public class World

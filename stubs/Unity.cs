@@ -16,7 +16,7 @@ namespace UnityEngine
     public static class Random
     {
         static readonly System.Random random = new();
-        public static float value => random.Next(1 << 24) / 16777216f;
+        public static float value => (float)random.NextDouble();
     }
 }
 
@@ -24,8 +24,7 @@ namespace BepInEx
 {
     public class BaseUnityPlugin : MonoBehaviour
     {
-        ManualLogSource logger;
-        protected ManualLogSource Logger => logger ??= new(GetType().GetCustomAttribute<BepInPlugin>().Name);
+        protected ManualLogSource Logger => new(GetType().GetCustomAttribute<BepInPlugin>().Name);
     }
 
     public class ManualLogSource(string sourceName)

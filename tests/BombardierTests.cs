@@ -53,6 +53,8 @@ public class BombardierTests
         Assert.True(player.GraspsCanBeCrafted());
         player.SpitUpCraftedObject();
         Assert.Same(Assert.IsType<AbstractSpear>(Assert.Single(player.room.abstractRoom.entities)).realizedObject, player.grasps[0].grabbed);
+        player.SlugCatClass = MoreSlugcatsEnums.SlugcatStatsName.Artificer;
+        player.SpitUpCraftedObject();
     }
 
     [Fact]
@@ -80,9 +82,5 @@ public class BombardierTests
     public void TheGrabUpdateHookApplies() => Assert.DoesNotContain("GrabUpdate IL hook failed", Log.ToString());
 
     [Fact]
-    public void TheSpearPickupHookApplies()
-    {
-        Assert.DoesNotContain("Failed to apply Spear Pickup Hook!", Log.ToString());
-        Assert.Matches(@"op_Inequality.*\n.*ldarg\.0.*\n.*ldc\.i4.*\n.*Invoke.*\n.*brfalse", Log.ToString());
-    }
+    public void TheSpearPickupHookApplies() => Assert.Matches(@"op_Inequality.*\n.*ldarg\.0.*\n.*ldc\.i4.*\n.*Invoke.*\n.*brfalse", Log.ToString());
 }

@@ -197,8 +197,8 @@ namespace Bombardier
 
             AbstractSpear spear = null;
 
-            AbstractPhysicalObject spitUpObject1 = self.grasps[0].grabbed.abstractPhysicalObject;
-            AbstractPhysicalObject spitUpObject2 = self.grasps[1].grabbed.abstractPhysicalObject;
+            AbstractPhysicalObject spitUpObject1 = self.grasps[0]?.grabbed.abstractPhysicalObject;
+            AbstractPhysicalObject spitUpObject2 = self.grasps[1]?.grabbed.abstractPhysicalObject;
 
             if (self.SlugCatClass.value == "Bombardier")
             {
@@ -206,6 +206,8 @@ namespace Bombardier
                 self.ReleaseGrasp(1);
                 spitUpObject1.realizedObject.RemoveFromRoom();
                 spitUpObject2.realizedObject.RemoveFromRoom();
+                self.room.abstractRoom.RemoveEntity(spitUpObject1);
+                self.room.abstractRoom.RemoveEntity(spitUpObject2);
 
 
                 spear = new AbstractSpear(self.room.world, null, self.abstractCreature.pos, self.room.game.GetNewID(), false, UnityEngine.Random.value); // Add crafted custom spear to both the room and abstractRoom
