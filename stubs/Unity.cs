@@ -24,7 +24,8 @@ namespace BepInEx
 {
     public class BaseUnityPlugin : MonoBehaviour
     {
-        protected ManualLogSource Logger => new(GetType().GetCustomAttribute<BepInPlugin>().Name);
+        ManualLogSource logger;
+        protected ManualLogSource Logger => logger ??= new(GetType().GetCustomAttribute<BepInPlugin>().Name);
     }
 
     public class ManualLogSource(string sourceName)
