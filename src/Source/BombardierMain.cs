@@ -195,8 +195,6 @@ namespace Bombardier
         {
             base.Logger.LogMessage("Fire Spear Crafting was successful!");
 
-            AbstractSpear spear = null;
-
             AbstractPhysicalObject spitUpObject1 = self.grasps[0]?.grabbed.abstractPhysicalObject;
             AbstractPhysicalObject spitUpObject2 = self.grasps[1]?.grabbed.abstractPhysicalObject;
 
@@ -210,7 +208,7 @@ namespace Bombardier
                 self.room.abstractRoom.RemoveEntity(spitUpObject2);
 
 
-                spear = new AbstractSpear(self.room.world, null, self.abstractCreature.pos, self.room.game.GetNewID(), false, UnityEngine.Random.value); // Add crafted custom spear to both the room and abstractRoom
+                AbstractSpear spear = new AbstractSpear(self.room.world, null, self.abstractCreature.pos, self.room.game.GetNewID(), false, Random.value); // Add crafted custom spear to both the room and abstractRoom
 
                 self.room.abstractRoom.AddEntity(spear);
                 spear.RealizeInRoom();
@@ -227,7 +225,7 @@ namespace Bombardier
             {
                 if (self.FoodInStomach > 1) // this check is necessary otherwise it'll just spam eggs
                 {
-                    self.objectInStomach = new FireEgg.AbstractBugEgg(self.room.world, null, self.abstractPhysicalObject.pos, self.room.game.GetNewID(), UnityEngine.Random.value);
+                    self.objectInStomach = new FireEgg.AbstractBugEgg(self.room.world, null, self.abstractPhysicalObject.pos, self.room.game.GetNewID(), Random.value);
 
                     self.SubtractFood(1);
 
