@@ -101,10 +101,12 @@ public class Player : PhysicalObject
         if (isGourmand && ModManager.MSC && GraspsCanBeCrafted())
             SpitUpCraftedObject();
         else if (objectInStomach != null || isGourmand || ModManager.MSC && GraspsCanBeCrafted())
+        {
             if (objectInStomach != null || isGourmand && !GraspsCanBeCrafted())
                 Regurgitate();
             else
                 SpitUpCraftedObject();
+        }
     }
 
     public void Regurgitate() => (On.Player.Regurgitate ?? ((orig, self) => orig(self)))(self =>
